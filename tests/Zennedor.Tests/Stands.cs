@@ -65,17 +65,25 @@ public sealed class Stands : IDisposable
             program.WaitForExit();
             return output;
         }
-        // в терминале: Console.ReadKey ждет, работает таймер; клавиша после первого регламента и ещё одного такта
-        var text = "";
+        // в терминале: Console.ReadKey ждет, работает таймер; клавиша после первого регламента и ещё двух тактов
+        var text = new System.Text.StringBuilder();
+        var reading = Task.Run(() =>
+        {
+            for (int c; (c = program.StandardOutput.Read()) >= 0;) lock (text) text.Append((char)c);
+        });
         var deadline = DateTime.Now.AddSeconds(90);
-        while (!text.Contains("Запись файла Excel") && DateTime.Now < deadline)
-            text += (char)program.StandardOutput.Read();
+        while (!Output(text).Contains("Запись файла Excel") && DateTime.Now < deadline) Thread.Sleep(200);
         Thread.Sleep(2 * int.Parse(values["intTimerTick"]));
         program.StandardInput.Write("q");
         program.StandardInput.Flush();
-        text += program.StandardOutput.ReadToEnd();
-        program.WaitForExit();
-        return text;
+        if (!program.WaitForExit(30_000)) program.Kill(true);
+        reading.Wait();
+        return Output(text);
+    }
+
+    static string Output(System.Text.StringBuilder text)
+    {
+        lock (text) return text.ToString();
     }
 
     public void Sql(string sql)
