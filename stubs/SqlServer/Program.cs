@@ -178,11 +178,13 @@ static class Tds
                 if (reader.FieldCount == 0) continue;
                 output.Write((byte)0x81);
                 output.Write((ushort)reader.FieldCount);
+                var text = new bool[reader.FieldCount];
                 for (var i = 0; i < reader.FieldCount; i++)
                 {
                     output.Write(0);
                     output.Write((ushort)1);
-                    if (!Sizes.TryGetValue(reader.GetFieldType(i), out var typeInfo))
+                    text[i] = !Sizes.TryGetValue(reader.GetFieldType(i), out var typeInfo);
+                    if (text[i])
                     {
                         output.Write((byte)0xE7);
                         output.Write((ushort)8000);
@@ -198,7 +200,7 @@ static class Tds
                 for (; reader.Read(); rows++)
                 {
                     output.Write((byte)0xD1);
-                    for (var i = 0; i < reader.FieldCount; i++) WriteValue(output, !Sizes.ContainsKey(reader.GetFieldType(i)), reader.IsDBNull(i) ? null : reader.GetValue(i));
+                    for (var i = 0; i < reader.FieldCount; i++) WriteValue(output, text[i], reader.IsDBNull(i) ? null : reader.GetValue(i));
                 }
                 Done(output, (byte)(rpc ? 0xFF : 0xFD), 0x11, rows);
             }

@@ -86,19 +86,14 @@ public sealed class Stands : IDisposable
         lock (text) return text.ToString();
     }
 
-    public void Sql(string sql)
+    public object? Sql(string sql)
     {
         using var connection = new NpgsqlConnection(Postgres);
         connection.Open();
-        new NpgsqlCommand(sql, connection).ExecuteNonQuery();
+        return new NpgsqlCommand(sql, connection).ExecuteScalar();
     }
 
-    public long Count(string table)
-    {
-        using var connection = new NpgsqlConnection(Postgres);
-        connection.Open();
-        return (long)new NpgsqlCommand($"SELECT count(*) FROM dbo.{table}", connection).ExecuteScalar()!;
-    }
+    public long Count(string table) => (long)Sql($"SELECT count(*) FROM dbo.{table}")!;
 
     /// <summary>Portal data: two consumers, meters M1..Mn with adapters, archives dated relative to today.</summary>
     public static object Portal(int meters)
