@@ -125,6 +125,7 @@ namespace ZennedorApp
                         "Процедура: " + ex.Errors[i].Procedure + "\n");
                 }
                 WriteMessage(sbsql.ToString());
+                sbsql.Clear();
                 return (false);
             }
 
@@ -149,7 +150,7 @@ namespace ZennedorApp
             catch (Exception er)
             {
                 WriteMessage("Ошибка десериализации объекта JSON:" + er.Message);
-                RESTClient.strKeyApi = "";
+                RESTClient.strKeyApi = null;
             }
             if (RESTClient.strKeyApi == null)
                 WriteMessage("Ошибка входа, проверьте аккаунт завода!");
@@ -231,6 +232,7 @@ namespace ZennedorApp
                         "Процедура: " + ex.Errors[i].Procedure + "\n");
                 }
                 WriteMessage(sbsql.ToString());
+                sbsql.Clear();
 
             }
             return ret;
@@ -272,6 +274,7 @@ namespace ZennedorApp
                         "Процедура: " + ex.Errors[i].Procedure + "\n");
                 }
                 WriteMessage(sbsql.ToString());
+                sbsql.Clear();
 
             }
 
@@ -337,7 +340,7 @@ namespace ZennedorApp
                     catch (Exception er)
                     {
                         WriteMessage("Ошибка десериализации объекта JSON:" + er.Message);
-                        RESTClient.strKeyApi = "";
+                        RESTClient.strKeyApi = null;
                     }
                 }
             }
@@ -384,7 +387,7 @@ namespace ZennedorApp
                     catch (Exception er)
                     {
                         WriteMessage("Ошибка десериализации объекта JSON:" + er.Message);
-                        RESTClient.strKeyApi = "";
+                        RESTClient.strKeyApi = null;
                     }
                 }
             }
@@ -428,7 +431,7 @@ namespace ZennedorApp
                     catch (Exception er)
                     {
                         WriteMessage("Ошибка десериализации объекта JSON:" + er.Message);
-                        RESTClient.strKeyApi = "";
+                        RESTClient.strKeyApi = null;
                     }
                 }
             }
@@ -475,6 +478,7 @@ namespace ZennedorApp
                         "Процедура: " + ex.Errors[i].Procedure + "\n");
                 }
                 WriteMessage(sbsql.ToString());
+                sbsql.Clear();
 
 
             }
@@ -639,7 +643,7 @@ namespace ZennedorApp
                     if (!logStarted) File.WriteAllText(LogFile, string.Empty);
 
                     DateTime modification = File.GetLastWriteTime(LogFile);
-                    if (DateTime.Now < modification.AddMonths(1) & DateTime.Now.Day == 1) File.WriteAllText(LogFile, string.Empty);
+                    if (modification < DateTime.Today & DateTime.Now.Day == 1) File.WriteAllText(LogFile, string.Empty);
 
                     using (StreamWriter sw = new StreamWriter(LogFile, true))
                     {

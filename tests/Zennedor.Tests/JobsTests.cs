@@ -30,6 +30,13 @@ public class JobsTests : IClassFixture<Stands>
         Assert.Contains("месячного архива счетчик №: M3 записей 1", output);
         Assert.Equal(new long[] { 2, 3, 3, 3, 9, 3 }, Counts());
         Assert.Equal(output.Replace("Для завершения нажмите любую клавишу...\n", ""), File.ReadAllText(Path.Combine(stands.Work, "Log.txt")));
+
+        // суточный архив M1 не читается: ключ сброшен, дальше запросы не идут и сообщают об ошибке входа
+        var portal = (Dictionary<string, object>)Stands.Portal(2);
+        portal["days"] = new { M1 = new[] { new { date_time = DateTime.Now.ToString("s"), volume = "много" } } };
+        output = stands.Run(portal);
+        Assert.Contains("Ошибка десериализации объекта JSON:", output);
+        Assert.Contains("Ошибка входа, проверьте аккаунт завода!", output);
     }
 
     [Fact]
