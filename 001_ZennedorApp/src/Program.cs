@@ -142,8 +142,8 @@ namespace ZennedorApp
             string strResponse = CL.makeRequest();
             try
             {
-                var device_core = JsonConvert.DeserializeObject<dynamic>(strResponse);
-                RESTClient.strKeyApi = device_core.api_token;
+                var response = JsonConvert.DeserializeObject<dynamic>(strResponse);
+                RESTClient.strKeyApi = response.api_token;
                 WriteMessage("Подключение к порталу завода Радан успешно выполнено!");
             }
 
@@ -166,18 +166,18 @@ namespace ZennedorApp
             // get rowid
             DataTable table = new DataTable();
 
-            SqlCommand LoginSQL = new SqlCommand("EXEC dbo.RecordDevice @uJson", db.GetConnection());
-            LoginSQL.Parameters.Add("@uJson", SqlDbType.NVarChar, 4000);
-            LoginSQL.Parameters["@uJson"].Value = json;
+            SqlCommand sql = new SqlCommand("EXEC dbo.RecordDevice @uJson", db.GetConnection());
+            sql.Parameters.Add("@uJson", SqlDbType.NVarChar, 4000);
+            sql.Parameters["@uJson"].Value = json;
 
-            adapter.SelectCommand = LoginSQL;
+            adapter.SelectCommand = sql;
 
             try
             {
                 adapter.Fill(table);
 
-                var myList1 = table.AsEnumerable().ToArray();
-                var item = myList1[0];
+                var rows = table.AsEnumerable().ToArray();
+                var item = rows[0];
                 ret = item.ItemArray[0].ToString();
 
 
@@ -204,19 +204,19 @@ namespace ZennedorApp
             // get rowid
             DataTable table = new DataTable();
 
-            SqlCommand LoginSQL = new SqlCommand("EXEC dbo.RecordAdapters @uJson", db.GetConnection());
-            LoginSQL.Parameters.Add("@uJson", SqlDbType.NVarChar, 4000);
-            LoginSQL.Parameters["@uJson"].Value = json;
+            SqlCommand sql = new SqlCommand("EXEC dbo.RecordAdapters @uJson", db.GetConnection());
+            sql.Parameters.Add("@uJson", SqlDbType.NVarChar, 4000);
+            sql.Parameters["@uJson"].Value = json;
 
-            adapter.SelectCommand = LoginSQL;
+            adapter.SelectCommand = sql;
 
 
             try
             {
                 adapter.Fill(table);
 
-                var myList1 = table.AsEnumerable().ToArray();
-                var item = myList1[0];
+                var rows = table.AsEnumerable().ToArray();
+                var item = rows[0];
                 ret = item.ItemArray[0].ToString();
             }
 
@@ -246,18 +246,18 @@ namespace ZennedorApp
             // get rowid
             DataTable table = new DataTable();
 
-            SqlCommand LoginSQL = new SqlCommand("EXEC dbo.RecordConsumer @uJson", db.GetConnection());
-            LoginSQL.Parameters.Add("@uJson", SqlDbType.NVarChar, 4000);
-            LoginSQL.Parameters["@uJson"].Value = json;
+            SqlCommand sql = new SqlCommand("EXEC dbo.RecordConsumer @uJson", db.GetConnection());
+            sql.Parameters.Add("@uJson", SqlDbType.NVarChar, 4000);
+            sql.Parameters["@uJson"].Value = json;
 
-            adapter.SelectCommand = LoginSQL;
+            adapter.SelectCommand = sql;
 
             try
             {
                 adapter.Fill(table);
 
-                var myList1 = table.AsEnumerable().ToArray();
-                var item = myList1[0];
+                var rows = table.AsEnumerable().ToArray();
+                var item = rows[0];
                 ret = item.ItemArray[0].ToString();
 
             }
@@ -321,11 +321,11 @@ namespace ZennedorApp
                     // выполняем код, который может привести к ошибке
                     try
                     {
-                        var device_core = JsonConvert.DeserializeObject<List<JsonObjectsArchiveEvents>>(strResponse);
-                        int count = device_core.Count;
-                        for (int i = 0; i < device_core.Count; i++)
+                        var events = JsonConvert.DeserializeObject<List<JsonObjectsArchiveEvents>>(strResponse);
+                        int count = events.Count;
+                        for (int i = 0; i < events.Count; i++)
                         {
-                            string jobject = JsonConvert.SerializeObject(device_core[i]);
+                            string jobject = JsonConvert.SerializeObject(events[i]);
 
 
                             string retR = InsertArchiveRecord("EXEC dbo.InsJsonArcEvent_NOTEXISTS @uJson, @usn", jobject, sn);
@@ -368,19 +368,19 @@ namespace ZennedorApp
                     // выполняем код, который может привести к ошибке
                     try
                     {
-                        var device_core = JsonConvert.DeserializeObject<List<JsonObjectsArchiveDay>>(strResponse);
+                        var days = JsonConvert.DeserializeObject<List<JsonObjectsArchiveDay>>(strResponse);
 
 
-                        int count = device_core.Count;
-                        for (int i = 0; i < device_core.Count; i++)
+                        int count = days.Count;
+                        for (int i = 0; i < days.Count; i++)
                         {
-                            string jobject = JsonConvert.SerializeObject(device_core[i]);
+                            string jobject = JsonConvert.SerializeObject(days[i]);
                             string retR = InsertArchiveRecord("EXEC dbo.InsJsonArcDay_NOTEXISTS @uJson, @usn", jobject, sn);
                             if (retR != "0")
                             {
                                 countRecords += 1;
                             }
-                            if (DateTime.Parse(device_core[i].date_time) > lastArchiveDate) lastArchiveDate = DateTime.Parse(device_core[i].date_time);
+                            if (DateTime.Parse(days[i].date_time) > lastArchiveDate) lastArchiveDate = DateTime.Parse(days[i].date_time);
                         }
                     }
                     // обработка ошибки
@@ -412,13 +412,13 @@ namespace ZennedorApp
                     // выполняем код, который может привести к ошибке
                     try
                     {
-                        var device_core = JsonConvert.DeserializeObject<List<JsonObjectsArchiveDay>>(strResponse);
+                        var months = JsonConvert.DeserializeObject<List<JsonObjectsArchiveDay>>(strResponse);
 
 
-                        int count = device_core.Count;
-                        for (int i = 0; i < device_core.Count; i++)
+                        int count = months.Count;
+                        for (int i = 0; i < months.Count; i++)
                         {
-                            string jobject = JsonConvert.SerializeObject(device_core[i]);
+                            string jobject = JsonConvert.SerializeObject(months[i]);
                             string retR = InsertArchiveRecord("EXEC dbo.InsJsonArcMonth_NOTEXISTS @uJson, @usn", jobject, sn);
                             if (retR != "0")
                             {
@@ -439,28 +439,28 @@ namespace ZennedorApp
                 WriteMessage("Ошибка входа, проверьте аккаунт завода!");
         }
 
-        static string InsertArchiveRecord(string SqlCommand, string jobject, string sn)
+        static string InsertArchiveRecord(string strSQL, string jobject, string sn)
         {
             string ret = "0";
 
             // get rowid
             DataTable table = new DataTable();
 
-            SqlCommand LoginSQL = new SqlCommand(SqlCommand, db.GetConnection());
-            LoginSQL.Parameters.Add("@uJson", SqlDbType.NVarChar, 4000);
-            LoginSQL.Parameters["@uJson"].Value = jobject;
-            LoginSQL.Parameters.Add("@usn", SqlDbType.NChar);
-            LoginSQL.Parameters["@usn"].Value = sn;
+            SqlCommand sql = new SqlCommand(strSQL, db.GetConnection());
+            sql.Parameters.Add("@uJson", SqlDbType.NVarChar, 4000);
+            sql.Parameters["@uJson"].Value = jobject;
+            sql.Parameters.Add("@usn", SqlDbType.NChar);
+            sql.Parameters["@usn"].Value = sn;
 
 
-            adapter.SelectCommand = LoginSQL;
+            adapter.SelectCommand = sql;
 
             try
             {
                 adapter.Fill(table);
 
-                var myList1 = table.AsEnumerable().ToArray();
-                var item = myList1[0];
+                var rows = table.AsEnumerable().ToArray();
+                var item = rows[0];
                 ret = item.ItemArray[0].ToString();
 
 
@@ -502,11 +502,11 @@ namespace ZennedorApp
                 CL.endPoint = Properties.Settings.Default.strBaseURL + "consumers/?api_token=" + RESTClient.strKeyApi + "&short_format=&consumer_id=&size_type=&sn=";
                 try
                 {
-                    var device_core = JsonConvert.DeserializeObject<List<JsonObjectsConsumers>>(GetResponse(CL));
+                    var consumers = JsonConvert.DeserializeObject<List<JsonObjectsConsumers>>(GetResponse(CL));
                     countRecords = 0;
-                    for (int i = 0; i < device_core.Count; i++)
+                    for (int i = 0; i < consumers.Count; i++)
                     {
-                        var item = device_core[i];
+                        var item = consumers[i];
                         string retR = RecordConsumer(item);
                         if (retR != "0")
                         {
@@ -526,14 +526,14 @@ namespace ZennedorApp
                 CL.endPoint = Properties.Settings.Default.strBaseURL + "devices/gas_sensors?api_token=" + RESTClient.strKeyApi;
                 try
                 {
-                    var device_core = JsonConvert.DeserializeObject<List<JsonObjectsDevice>>(GetResponse(CL));
+                    var devices = JsonConvert.DeserializeObject<List<JsonObjectsDevice>>(GetResponse(CL));
 
-                    if (CheckLicense(Properties.Settings.Default.strUserRadan, Properties.Settings.Default.KeyLicense) || lastArchiveDate <= trialEndDate) deviceLimit = device_core.Count; else WriteMessage("Версия не лицензионная. Вывод < 10 приборов!");
+                    if (CheckLicense(Properties.Settings.Default.strUserRadan, Properties.Settings.Default.KeyLicense) || lastArchiveDate <= trialEndDate) deviceLimit = devices.Count; else WriteMessage("Версия не лицензионная. Вывод < 10 приборов!");
 
                     countDevices = 0;
-                    for (int i = 0; i < deviceLimit && i < device_core.Count; i++)
+                    for (int i = 0; i < deviceLimit && i < devices.Count; i++)
                     {
-                        var item = device_core[i];
+                        var item = devices[i];
                         string retR = RecordDevice(item);
                         if (retR != "0")
                         {
@@ -553,11 +553,11 @@ namespace ZennedorApp
                 CL.endPoint = Properties.Settings.Default.strBaseURL + "devices/gas_adapters?api_token=" + RESTClient.strKeyApi + "&short_format=&sn=";
                 try
                 {
-                    var device_core = JsonConvert.DeserializeObject<List<JsonObjectsAdapters>>(GetResponse(CL));
+                    var adapters = JsonConvert.DeserializeObject<List<JsonObjectsAdapters>>(GetResponse(CL));
                     countRecords = 0;
-                    for (int i = 0; i < device_core.Count; i++)
+                    for (int i = 0; i < adapters.Count; i++)
                     {
-                        var item = device_core[i];
+                        var item = adapters[i];
                         string retR = RecordAdapter(item);
                         if (retR != "0")
                         {
