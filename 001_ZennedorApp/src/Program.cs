@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Data.SqlClient;
-using System.Data.OleDb;
 
 
 
@@ -38,7 +37,6 @@ namespace ZennedorApp
         static void Main(string[] args)
         {
       
-            string PathExpotExcel = Properties.Settings.Default.PathExcelApp;
             WriteMessage("Start ZennedorApp ...");
             RunInitial();
             // Запустить задачу на таймере
@@ -187,7 +185,7 @@ namespace ZennedorApp
             catch (SqlException ex)
             {
 
-                WriteMessage("Ошибка входа, проверьте аккаунт завода!" + ex.Message.ToString());
+                WriteMessage("Ошибка входа, проверьте аккаунт завода!" + ex.Message);
                 return ret;
 
             }
@@ -288,8 +286,7 @@ namespace ZennedorApp
           
             //Запрос данных с завода
             //Регистр.событий
-            DateTime dt = DateTime.Now;
-            string strtime = dt.ToString();
+            string strtime = DateTime.Now.ToString();
             LoadEventArchive(SnDevice, DtStart, DtEnd);
             WriteMessage(strtime + " Обработано записей зарегистр.событий счетчик №: " + SnDevice + " записей " + countRecords.ToString());
 
@@ -322,7 +319,6 @@ namespace ZennedorApp
                     try
                     {
                         var events = JsonConvert.DeserializeObject<List<JsonObjectsArchiveEvents>>(strResponse);
-                        int count = events.Count;
                         for (int i = 0; i < events.Count; i++)
                         {
                             string jobject = JsonConvert.SerializeObject(events[i]);
@@ -371,7 +367,6 @@ namespace ZennedorApp
                         var days = JsonConvert.DeserializeObject<List<JsonObjectsArchiveDay>>(strResponse);
 
 
-                        int count = days.Count;
                         for (int i = 0; i < days.Count; i++)
                         {
                             string jobject = JsonConvert.SerializeObject(days[i]);
@@ -415,7 +410,6 @@ namespace ZennedorApp
                         var months = JsonConvert.DeserializeObject<List<JsonObjectsArchiveDay>>(strResponse);
 
 
-                        int count = months.Count;
                         for (int i = 0; i < months.Count; i++)
                         {
                             string jobject = JsonConvert.SerializeObject(months[i]);

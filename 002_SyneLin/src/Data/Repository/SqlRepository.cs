@@ -17,23 +17,19 @@ namespace SyneLin.Data.Repository
         }
         public IEnumerable<Arc_Day_View_Model> GetArcDayItems(string sn)
         {
-            var item = _context.Arc_Day_View.Where(b => b.sn == sn);
-            return item;
+            return _context.Arc_Day_View.Where(b => b.sn == sn);
         }
         public IEnumerable<Arc_Day_View_Model> GetArcDayItemsMonth(int year, int month)
         {
-            var item = _context.Arc_Day_View.Where(b => b.day_arc.Year == year & b.day_arc.Month == month).OrderBy(b => b.sn).ThenBy(b => b.day_arc);
-            return item;
+            return _context.Arc_Day_View.Where(b => b.day_arc.Year == year & b.day_arc.Month == month).OrderBy(b => b.sn).ThenBy(b => b.day_arc);
         }
         public IEnumerable<Arc_Event_View_Model> GetArcEventItems(string sn)
         {
-            var item = _context.Arc_Event_View.Where(b => b.sn == sn);
-            return item;
+            return _context.Arc_Event_View.Where(b => b.sn == sn);
         }
         public IEnumerable<Arc_Month_View_Model> GetArcMonthItems(string sn)
         {
-            var item = _context.Arc_Month_View.Where(b => b.sn == sn);
-            return item;
+            return _context.Arc_Month_View.Where(b => b.sn == sn);
         }
     }
 }
