@@ -1,4 +1,4 @@
--- Копия схемы 001_ZennedorApp/sql/ZennedorDB.sql для PostgreSQL, на которую заглушка SQL Server передаёт запросы:
+-- Копия схемы ZennedorApp/sql/ZennedorDB.sql для PostgreSQL, на которую заглушка SQL Server передаёт запросы:
 -- те же таблицы и виды в схеме dbo, процедуры - функции. Загружается в новую базу при каждом запуске заглушки.
 CREATE SCHEMA dbo;
 

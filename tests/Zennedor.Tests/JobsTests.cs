@@ -85,7 +85,7 @@ public class JobsTests : IClassFixture<Stands>
     {
         stands.Run(Stands.Portal(3));
         var port = Stands.FreePort();
-        var folder = Stands.Output("002_SyneLin", "net10.0");
+        var folder = Stands.Output("SyneLin", "net10.0");
         var web = stands.Process("dotnet", $"SyneLin.dll --urls http://127.0.0.1:{port} --ConnectionStrings:DB \"{stands.SqlConnection};Encrypt=False\"", folder);
         while (!(await web.StandardOutput.ReadLineAsync() ?? "Now listening").Contains("Now listening")) { }
         using var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };

@@ -23,7 +23,7 @@ public sealed class Stands : IDisposable
 
     public Stands()
     {
-        foreach (var file in Directory.GetFiles(Output("001_ZennedorApp", "net48")))
+        foreach (var file in Directory.GetFiles(Output("ZennedorApp", "net48")))
             File.Copy(file, Path.Combine(Work, Path.GetFileName(file)));
         File.WriteAllText(PortalFile, "{}");
         Start("SqlServer", $"{SqlPort} \"{Postgres}\"", "SqlServer:");
@@ -46,7 +46,7 @@ public sealed class Stands : IDisposable
                 + (users ? "; INSERT INTO dbo.Users (login) VALUES ('admin')" : ""));
         }
         File.WriteAllText(PortalFile, JsonSerializer.Serialize(portal));
-        var config = XDocument.Load(Path.Combine(Root, "001_ZennedorApp", "App.config"));
+        var config = XDocument.Load(Path.Combine(Root, "ZennedorApp", "App.config"));
         var values = new Dictionary<string, string>
         {
             ["strBaseURL"] = $"http://127.0.0.1:{PortalPort}/api/",
